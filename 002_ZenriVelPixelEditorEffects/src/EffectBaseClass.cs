@@ -42,6 +42,20 @@ namespace ZenriVel.PixelEditor.Effects
              // An effect with no settings has an empty parameter string.
              return string.Empty;
         }
+
+        /// <summary>
+        /// Creates the effect by the name its dialog shows, the class name less "Effect" (for
+        /// example "Bars" for EffectBars), with its ResetParms defaults. Null when no effect has
+        /// that name.
+        /// </summary>
+        public static EffectBaseClass CreateEffect(string effectName)
+        {
+            Type type = typeof(EffectBaseClass).Assembly.GetType(typeof(EffectBaseClass).Namespace + ".Effect" + effectName);
+            if (type == null || type.IsAbstract || !type.IsSubclassOf(typeof(EffectBaseClass))) return null;
+            EffectBaseClass effect = (EffectBaseClass)Activator.CreateInstance(type, true);
+            effect.ResetParms();
+            return effect;
+        }
     }
 
 

@@ -116,7 +116,7 @@ namespace ZenriVel.PixelEditor.Effects
                         GarlandsState = (int)(Math.Max(0, limit - BufferHt * 4) * (1 - buffer.TimeRatio) / 4) + Length;
                         System.Diagnostics.Trace.WriteLine("Garland.Render GarlandsState=" + GarlandsState + " limit=" + limit);
                     }
-                    else if (e_Repeat_Mode == RepeatMode.repeat || state < limit)
+                    else if (e_Repeat_Mode == RepeatMode.repeat_at_speed || state < limit)
                     {
                         // Counts down from limit/4 to 0 as state grows; the long cast keeps the
                         // modulo from overflowing when state gets large in repeat mode.
@@ -171,7 +171,7 @@ namespace ZenriVel.PixelEditor.Effects
                         GarlandsState = (int)(Math.Max(0, limit - BufferWi * 4) * (1 - buffer.TimeRatio) / 4) + Length;
                         System.Diagnostics.Trace.WriteLine("Garland.Render GarlandsState=" + GarlandsState + " limit=" + limit);
                     }
-                    else if (e_Repeat_Mode == RepeatMode.repeat || state < limit)
+                    else if (e_Repeat_Mode == RepeatMode.repeat_at_speed || state < limit)
                     {
                         GarlandsState = (int)((limit - (long)state % limit) / 4);
                     }
