@@ -32,19 +32,16 @@ namespace RenderEffect
             effect.ResetState(true);
 
             using (Bitmap strip = new Bitmap(Width * Frames, Height))
+            using (Graphics graphics = Graphics.FromImage(strip))
+            using (Bitmap frame = new Bitmap(Width, Height, PixelFormat.Format32bppRgb))
             {
                 for (int tick = 0; tick < Frames; tick++)
                 {
                     effect.buffer.AbsoluteTick = tick;
                     effect.Render();
-                    for (int x = 0; x < Width; x++)
-                    {
-                        for (int y = 0; y < Height; y++)
-                        {
-                            // The buffer's y = 0 is the bottom row; cleared pixels have no alpha.
-                            strip.SetPixel(tick * Width + x, Height - 1 - y, Color.FromArgb(255, effect.buffer.GetColor(x, y)));
-                        }
-                    }
+                    // SetBitmap writes the rows top first, the buffer's y = 0 at the bottom.
+                    effect.buffer.SetBitmap(frame);
+                    graphics.DrawImageUnscaled(frame, tick * Width, 0);
                 }
                 strip.Save(args[1], ImageFormat.Png);
             }
