@@ -299,8 +299,8 @@ namespace ZenriVel.PixelEditor.Effects
             }
             else
             {
-               // Moving Bars smooth move and adjust with bar width and speed
-               state += (double)h_colors * (double)speed / 100;
+               // Moving Bars smooth move and adjust with frame width and speed
+               state += (double)frm_width * (double)speed / 100;
                h_tick = (long)(state / 4) % h_colors;
             }
 

@@ -958,8 +958,8 @@ namespace ZenriVel.PixelEditor.Effects
                     {
                         if (e_Scale_Image)
                         {
-                            // The scaled copy is created on every frame.
-                            buffer.LoadBitmap(new Bitmap(reader.CurrentBitmap, buffer.width, buffer.height)); 
+                            // The scaled copy is created on every frame, and released once copied.
+                            using (Bitmap scaled = new Bitmap(reader.CurrentBitmap, buffer.width, buffer.height)) buffer.LoadBitmap(scaled);
                         }
                         else 
                         {

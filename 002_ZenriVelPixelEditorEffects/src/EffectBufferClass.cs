@@ -89,9 +89,9 @@ namespace ZenriVel.PixelEditor.Effects
          {
             m_AbsoluteTick = value;
             long expTicks = ExpectedTicks;
-            // The ratio is clamped to 1.0, and zero length gives 0. For example, start 100, end
-            // 200 and absolute 150 give 0.5.
-            m_TimeRatio = (expTicks > 0 && m_AbsoluteTick >= 0) ?
+            // The ratio is clamped to 1.0, and zero length or a tick before the start gives 0. For
+            // example, start 100, end 200 and absolute 150 give 0.5.
+            m_TimeRatio = (expTicks > 0 && EffectTick >= 0) ?
                Math.Min(1.0, (double)EffectTick / expTicks) : 0.0;
          }
       }

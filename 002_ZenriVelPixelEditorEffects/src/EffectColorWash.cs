@@ -94,7 +94,7 @@ namespace ZenriVel.PixelEditor.Effects
          int frm_width = buffer.width;
          HSVValue hsv = buffer.GetHSV(0);
          // Half extents are measured between the end pixel centres. A single-pixel dimension gives
-         // 0, which makes the centre fades divide by zero.
+         // 0, its one pixel at the centre, so the centre fades divide by at least half a pixel.
          double halfHeight = (frm_height - 1) / 2.0;
          double halfWidth = (frm_width - 1) / 2.0;
 
@@ -113,11 +113,11 @@ namespace ZenriVel.PixelEditor.Effects
 
                   case ColorWashHorizontal.center_on:
                      // Full brightness at the centre, falling to 0 at both edges.
-                     v.value *= 1.0 - Math.Abs(halfWidth - x) / halfWidth;
+                     v.value *= 1.0 - Math.Abs(halfWidth - x) / Math.Max(0.5, halfWidth);
                      break;
 
                   case ColorWashHorizontal.center_off:
-                     v.value *= Math.Abs(halfWidth - x) / halfWidth;
+                     v.value *= Math.Abs(halfWidth - x) / Math.Max(0.5, halfWidth);
                      break;
 
                   case ColorWashHorizontal.right_to_left:
@@ -135,11 +135,11 @@ namespace ZenriVel.PixelEditor.Effects
                      break;
 
                   case ColorWashVertical.center_on:
-                     v.value *= 1.0 - Math.Abs(halfHeight - y) / halfHeight;
+                     v.value *= 1.0 - Math.Abs(halfHeight - y) / Math.Max(0.5, halfHeight);
                      break;
 
                   case ColorWashVertical.center_off:
-                     v.value *= Math.Abs(halfHeight - y) / halfHeight;
+                     v.value *= Math.Abs(halfHeight - y) / Math.Max(0.5, halfHeight);
                      break;
 
                   case ColorWashVertical.bottom_to_top:

@@ -125,6 +125,7 @@ namespace ZenriVel.PixelEditor.Effects
 		}
 
 		List<int> SwagArray = new List<int>();
+		double SwagDivisor;
 
 		public override void Render()
 		{
@@ -157,11 +158,12 @@ namespace ZenriVel.PixelEditor.Effects
 					break;
 			}
 
-			// Rebuilt only when the size changes; the divisor depends on buffer size too, so a
-			// same-count change of dimensions keeps the old values.
-			if (swagArraySize != this.SwagArray.Count)
+			// Rebuilt only when the size or the divisor changes; the divisor depends on buffer size
+			// too, so a same-count change of dimensions rebuilds as well.
+			if (swagArraySize != this.SwagArray.Count || swagDivisor != this.SwagDivisor)
 			{
 				this.SwagArray.Clear();
+				this.SwagDivisor = swagDivisor;
 
 				for (int i = 0; i < swagArraySize; ++i)
 				{

@@ -177,6 +177,9 @@ namespace ZenriVel.PixelEditor.Effects
                     }
                     break;
                 case PinwheelColorMode.inner_and_outer:
+                    // A tip that rounds onto the hub leaves no arm to shade, and a gradient needs
+                    // two different points.
+                    if (points[2] == center) break;
                     using (LinearGradientBrush brush = new LinearGradientBrush(center, points[2], buffer.GetColor(0), buffer.GetColor(1)))
                     {
                         g.FillClosedCurve(brush, points.ToArray());

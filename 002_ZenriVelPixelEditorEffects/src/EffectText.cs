@@ -265,9 +265,9 @@ namespace ZenriVel.PixelEditor.Effects
                         this.e_Position_Offset.SetLockedValue(Convert.ToInt32(scratch) - 50);
                     }
 
-                    // The indexer throws KeyNotFoundException when the key is absent, unlike the
-                    // TryGetValue lookups above.
-                    switch (dicParms["CHOICE_Text_Dir1"])
+                    // An absent direction leaves scratch null, which takes the default: no movement.
+                    dicParms.TryGetValue("CHOICE_Text_Dir1", out scratch);
+                    switch (scratch)
                     {
                         case "left":
                             e_Movement = RectangleMovement.left;

@@ -191,7 +191,7 @@ namespace ZenriVel.PixelEditor.Effects
             {
                 // This interpolates with rounding half up; for example start 0, end 10, ratio 0.25
                 // gives 3.
-                return this.m_startValue + (int)((ratio * (this.m_endValue - this.m_startValue)) + 0.5);
+                return this.m_startValue + (int)Math.Floor((ratio * (this.m_endValue - this.m_startValue)) + 0.5);
             }
 
             return this.m_startValue;

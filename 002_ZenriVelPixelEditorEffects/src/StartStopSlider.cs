@@ -36,12 +36,17 @@ namespace ZenriVel.PixelEditor.Effects
         private void UpdateGraphicsBuffer()
         {
             // A zero-sized control cannot allocate a buffer, so the old buffer, or none, is kept
-            // until a real size arrives.
+            // until a real size arrives. The buffer is rendered onto the paint's own Graphics, so
+            // the one it is allocated against is released at once, and the old buffer with it.
             if (Width > 0 && Height > 0)
             {
                 BufferedGraphicsContext context = BufferedGraphicsManager.Current;
                 context.MaximumBuffer = new Size(Width + 1, Height + 1);
-                _bufGraphics = context.Allocate(CreateGraphics(), ClientRectangle);
+                if (_bufGraphics != null) _bufGraphics.Dispose();
+                using (Graphics target = CreateGraphics())
+                {
+                    _bufGraphics = context.Allocate(target, ClientRectangle);
+                }
             }
 
             // The odd pixel goes to the bar so the two thumb areas stay the same height; e.g.
@@ -110,9 +115,9 @@ namespace ZenriVel.PixelEditor.Effects
                 // dragging start and/or end thumbs - move them as the mouse moves
 
                 int moveDelta = e.X - m_MouseDownX;
-                // Positions are clamped to 0..BarWidth-1, so a percentage never reaches 1.0; e.g.
-                // width 107, thumb 7, bar 100 gives at most 0.99.
-                int maxBarPixel = BarWidth - 1;
+                // Positions are clamped to 0..BarWidth, the pixels that StartPixel and EndPixel give
+                // for Minimum and Maximum; e.g. width 107, thumb 7, bar 101 gives at most 1.0.
+                int maxBarPixel = BarWidth;
 
                 if (m_DraggingStart)
                 {
@@ -297,6 +302,7 @@ namespace ZenriVel.PixelEditor.Effects
                 {
                     _bufGraphics.Graphics.DrawString(EndLabel, this.Font, SystemBrushes.WindowText, rectLabel, rightAlign);
                 }
+                rightAlign.Dispose();
 
                 // draw draggable thumbs
                 // fill in thumb when it's not being dragged, draw outline when it is

@@ -32,6 +32,9 @@ namespace ZenriVelPixelEditor.Tests
         {
             Color orange = Color.FromArgb(255, 128, 0);
             Assert.All(Frames("ColorWash", null, 2, orange), frame => Assert.All(frame, pixel => Assert.Equal(Rgb(orange), pixel)));
+            // On a strip one pixel across, that pixel is the centre of a centre fade.
+            Assert.All(Frames(Create("ColorWash", 8, 1, "full,center_on", new[] { orange }), 1)[0], pixel => Assert.Equal(Rgb(orange), pixel));
+            Assert.All(Frames(Create("ColorWash", 1, 8, "center_on,full", new[] { orange }), 1)[0], pixel => Assert.Equal(Rgb(orange), pixel));
         }
 
         [Fact]
@@ -46,6 +49,11 @@ namespace ZenriVelPixelEditor.Tests
             }
             Assert.Equal(new[] { Red, Blue }, first.Distinct().OrderByDescending(c => c));
             Assert.NotEqual(first, frames[3]);
+
+            // Bars moving left on a buffer are the bars moving down on the buffer turned a quarter.
+            List<int[]> left = Frames(Create("Bars", 48, 32, "left,2,False,False,50", new[] { Color.Red, Color.Blue }), 4);
+            List<int[]> down = Frames(Create("Bars", 32, 48, "down,2,False,False,50", new[] { Color.Red, Color.Blue }), 4);
+            Assert.Equal(down.Select(frame => Enumerable.Range(0, 48).Select(y => frame[y * 32])), left.Select(frame => frame.Take(48)));
         }
 
         [Fact]
@@ -116,6 +124,28 @@ namespace ZenriVelPixelEditor.Tests
             // Fire runs from black through red to yellow.
             Assert.All(frames[2], pixel => Assert.True(Color.FromArgb(pixel).GetHue() <= 61, pixel.ToString("X")));
             Assert.NotEqual(frames[1], frames[2]);
+        }
+
+        [Theory]
+        [InlineData("bottom_to_top")]
+        [InlineData("left_to_right")]
+        public void GarlandFittedToTheDurationIsFullAtTheEnd(string fill)
+        {
+            EffectBaseClass garland = Create("Garland", 8, 6, "0,0,once_fit_to_duration,12," + fill, new[] { Color.Blue });
+            garland.buffer.StartEffect(0, 10);
+            garland.buffer.AbsoluteTick = 10;
+            garland.Render();
+            for (int x = 0; x < 8; x++)
+            {
+                for (int y = 0; y < 6; y++) Assert.False(garland.buffer.IsBlack(x, y), x + "," + y);
+            }
+        }
+
+        [Fact]
+        public void PinwheelWithArmsShorterThanAPixelShowsItsHub()
+        {
+            int[] frame = Frames("Pinwheel", "3,1,0,inner_and_outer,False,12,1,0,0", 1, Color.Blue, Color.Red)[0];
+            Assert.Equal(new[] { 0, Blue }, frame.Distinct().OrderBy(c => c));
         }
 
         /// <summary>

@@ -70,6 +70,7 @@ namespace ZenriVelPixelEditor.Tests
         [InlineData("Snowflakes", "SLIDER_Snowflakes_Count=8|SLIDER_Snowflakes_Type=0|SLIDER_Speed=10|SLIDER_Snowstorm_Count=3", "8,5,-8,25")]
         [InlineData("Spirals", "SLIDER_Spirals_Count=3|SLIDER_Speed=10|SLIDER_Spirals_Direction=-1|SLIDER_Spirals_Rotation=-40|SLIDER_Spirals_Thickness=70|CHECKBOX_Spirals_Blend=1|CHECKBOX_Spirals_3D=0|CHECKBOX_Spirals_Grow=1|CHECKBOX_Spirals_Shrink=1", "3,right_to_left,-40,70,15,True,False,25")]
         [InlineData("Text", "TEXTCTRL_Text_Line1=Hi|SLIDER_Speed=10|SLIDER_Text_Position1=30|CHOICE_Text_Dir1=wavey L-R/up-down", "Hi,50,left,-20,10,50,25")]
+        [InlineData("Text", "TEXTCTRL_Text_Line1=Hi|SLIDER_Speed=10", "Hi,50,none,0,10,0,25")]
         public void ImportedXlights3SettingsBecomeTheEffectsOwn(string name, string imported, string expected)
         {
             EffectBaseClass effect = EffectFactory.CreateEffect(name);

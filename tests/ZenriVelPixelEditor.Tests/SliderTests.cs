@@ -76,6 +76,11 @@ namespace ZenriVelPixelEditor.Tests
             Mouse(slider, "OnMouseMove", 71, 25);
             Mouse(slider, "OnMouseUp", 71, 25);
             Assert.Equal(new[] { 50, 69 }, Values(slider));
+
+            Mouse(slider, "OnMouseDown", 71, 25);
+            Mouse(slider, "OnMouseMove", 200, 25);
+            Mouse(slider, "OnMouseUp", 200, 25);
+            Assert.Equal(new[] { 50, 100 }, Values(slider));
         }
 
         [Fact]
