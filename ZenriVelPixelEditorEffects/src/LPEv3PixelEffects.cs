@@ -1,5 +1,0 @@
-using System.Drawing.Drawing2D;
-
-namespace ZenriVel.PixelEditor.Effects
-{
-}
