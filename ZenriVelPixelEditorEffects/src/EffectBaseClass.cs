@@ -504,8 +504,8 @@ namespace ZenriVel.PixelEditor.Effects
         protected Point CalcRectMovement(Size size, RectangleMovement move, int speed, int position, int bounce, int PeekABoo_Hold_Time, 
             ref double xOffset, ref double yOffset)
         {
-            int cast;
-            int cast2;
+            int distanceX;
+            int distanceY;
 
             // buffer must be set before this is called.
             int GridHeight = buffer.height;
@@ -517,32 +517,32 @@ namespace ZenriVel.PixelEditor.Effects
                 case RectangleMovement.peekaboo_right:
                     // Peekaboo only travels the shape's own size, so it steps slower. For example,
                     // width 10 at speed 25 gives 0.5 * 10 / 8 = 0.625 per frame.
-                    cast = size.Width;
+                    distanceX = size.Width;
                     break;
 
                 default:
                     // Full crossing distance. For example, grid 20 plus shape 10 = 30, and at
                     // speed 25 the step is 0.5 * 30 / 8 = 1.875 px per frame.
-                    cast = GridWidth + size.Width;
+                    distanceX = GridWidth + size.Width;
                     break;
             }
 
-            double deltaX = speed / (double)EffectBaseClass.speedMax;
-            double moveX = deltaX * cast / 8;
+            double stepFactor = speed / (double)EffectBaseClass.speedMax;
+            double moveX = stepFactor * distanceX / 8;
 
             switch (move)
             {
                 case RectangleMovement.peekaboo_bottom:
                 case RectangleMovement.peekaboo_top:
-                    cast2 = size.Height;
+                    distanceY = size.Height;
                     break;
 
                 default:
-                    cast2 = GridHeight + size.Height;
+                    distanceY = GridHeight + size.Height;
                     break;
             }
 
-            double moveY = deltaX * cast2 / 8;
+            double moveY = stepFactor * distanceY / 8;
 
             // Counted on every call, including the call that changes state, so holds are measured
             // in frames.
@@ -570,7 +570,7 @@ namespace ZenriVel.PixelEditor.Effects
             else
             {
                 // sin angle by # of cols per frame
-                WiggleAngle += deltaX * 150 / (bounce + 50.0);
+                WiggleAngle += stepFactor * 150 / (bounce + 50.0);
             }
 
             // calculate the distance that the move should make in direction of x and y

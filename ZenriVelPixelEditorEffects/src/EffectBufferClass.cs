@@ -248,22 +248,22 @@ namespace ZenriVel.PixelEditor.Effects
       /// <returns></returns>
       public double RandomRange(double num1, double num2)
       {
-         double num3;
-         double num4;
+         double low;
+         double high;
          // The ends may be given in either order. The result lies between the smaller and the
          // larger.
          if (num1 < num2)
          {
-            num3 = num1;
-            num4 = num2;
+            low = num1;
+            high = num2;
          }
          else
          {
-            num3 = num2;
-            num4 = num1;
+            low = num2;
+            high = num1;
          }
 
-         return (random.NextDouble() * (num4 - num3)) + num3;
+         return (random.NextDouble() * (high - low)) + low;
       }
 
       /// <summary>

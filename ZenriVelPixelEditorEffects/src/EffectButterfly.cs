@@ -225,9 +225,9 @@ namespace ZenriVel.PixelEditor.Effects
                         int yy = y * y;
                         // When x equals y the numerator is 0, which gives a black diagonal. den is
                         // zero only at the origin, which is guarded below.
-                        double yesThanks = Math.Abs((xx - yy) * Math.Sin(scroll + (x + y) * scale));
+                        double numerator = Math.Abs((xx - yy) * Math.Sin(scroll + (x + y) * scale));
                         int den = xx + yy;
-                        fraction = den > 0 ? yesThanks / den : 0;
+                        fraction = den > 0 ? numerator / den : 0;
 
                         // Chunking applies only when there is more than 1 chunk. Bands whose index
                         // is a multiple of skip are left blank.
@@ -340,9 +340,9 @@ namespace ZenriVel.PixelEditor.Effects
                   {
                      for (int y = 0; y < frm_height; ++y)
                      {
-                        double yesThanks = Math.Abs((x * x - y * y) * Math.Sin(scroll + (x + y) * scale));
+                        double numerator = Math.Abs((x * x - y * y) * Math.Sin(scroll + (x + y) * scale));
                         int den = x * x + y * y;
-                        fraction = den > 0 ? yesThanks / den : 0;
+                        fraction = den > 0 ? numerator / den : 0;
 
                         if ((chunks > 1) && ((int)(fraction * chunks)) % skip == 0) { continue; }
                         if (e_Colors == ButterflyColors.rainbow)

@@ -31,15 +31,15 @@ namespace ZenriVel.PixelEditor.Effects
          string[] effectParms = parmString.Split(parmsepch);
          if (effectParms.Length > 0)
          {
-            ColorWashHorizontal encoderType;
-            Enum.TryParse<ColorWashHorizontal>(effectParms[0], out encoderType);
-            e_Horizontal_Fade = encoderType;
+            ColorWashHorizontal fade;
+            Enum.TryParse<ColorWashHorizontal>(effectParms[0], out fade);
+            e_Horizontal_Fade = fade;
          }
          if (effectParms.Length > 1)
          {
-            ColorWashVertical encoderType;
-            Enum.TryParse<ColorWashVertical>(effectParms[1], out encoderType);
-            e_Vertical_Fade = encoderType;
+            ColorWashVertical fade;
+            Enum.TryParse<ColorWashVertical>(effectParms[1], out fade);
+            e_Vertical_Fade = fade;
          }
       }
 

@@ -250,10 +250,10 @@ namespace ZenriVel.PixelEditor.Effects
 
 				case CurtainEdge.center:
 					// do them at the same time but apply it to both ends.
-					int tmpc = (curtainXY + 1) / 2;
-					int tmpd = (xcols + 1) / 2;
-					this.DrawCurtainHorizontal(true, tmpc, tmpd);
-					this.DrawCurtainHorizontal(false, tmpc, tmpd);
+					int halfX = (curtainXY + 1) / 2;
+					int halfCols = (xcols + 1) / 2;
+					this.DrawCurtainHorizontal(true, halfX, halfCols);
+					this.DrawCurtainHorizontal(false, halfX, halfCols);
 					break;
 
 				case CurtainEdge.right:
@@ -267,10 +267,10 @@ namespace ZenriVel.PixelEditor.Effects
 					break;
 
 				case CurtainEdge.middle:
-					int tmpy = (curtainY + 1) / 2;
-					int tmpx = (xylim + 1) / 2;
-					this.DrawCurtainVertical(true, tmpy, tmpx);
-					this.DrawCurtainVertical(false, tmpy, tmpx);
+					int halfY = (curtainY + 1) / 2;
+					int halfRows = (xylim + 1) / 2;
+					this.DrawCurtainVertical(true, halfY, halfRows);
+					this.DrawCurtainVertical(false, halfY, halfRows);
 					break;
 
 				case CurtainEdge.bottom:

@@ -225,18 +225,18 @@ namespace ZenriVel.PixelEditor.Effects
             //For each of the serpeate pieces, break it out in its compenent parts, delimited by a `,`
             foreach (string color in arColors)
             {
-                string[] location = color.Split(',');
+                string[] fields = color.Split(',');
                 // Items with three fields are colours and one-field items are the flag; other
                 // counts are skipped silently.
-                if (location.Length == 3)
+                if (fields.Length == 3)
                 {
-                    this.AddEntry(Color.FromArgb(Convert.ToInt32(location[0], 16)), Color.FromArgb(Convert.ToInt32(location[1], 16)), location[2].Equals("1"));
+                    this.AddEntry(Color.FromArgb(Convert.ToInt32(fields[0], 16)), Color.FromArgb(Convert.ToInt32(fields[1], 16)), fields[2].Equals("1"));
                 }
-                else if (location.Length == 1)
+                else if (fields.Length == 1)
                 {
                     // An empty input splits into one empty item, which sets StartEndColors to
                     // false.
-                    StartEndColors = location[0].Equals("1");
+                    StartEndColors = fields[0].Equals("1");
                 }
             }
         }
