@@ -211,7 +211,7 @@ namespace ZenriVel.PixelEditor.Effects
             else
             {
                // Moving Bars smooth move and adjust with frame height and speed
-               state += (double)frm_height * (double)speed / 100;
+               state += (double)frm_height * speed / 100;
                // Dividing by 4 slows the scroll. The modulo keeps the tick inside one palette
                // cycle.
                v_tick = (long)(state / 4) % v_colors;
@@ -300,7 +300,7 @@ namespace ZenriVel.PixelEditor.Effects
             else
             {
                // Moving Bars smooth move and adjust with frame width and speed
-               state += (double)frm_width * (double)speed / 100;
+               state += (double)frm_width * speed / 100;
                h_tick = (long)(state / 4) % h_colors;
             }
 

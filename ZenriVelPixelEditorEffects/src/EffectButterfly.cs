@@ -186,7 +186,7 @@ namespace ZenriVel.PixelEditor.Effects
          int offset = e_Hue_Shift.GetValue(buffer.TimeRatio);
          int chunks = e_Chunks.GetValue(buffer.TimeRatio);
          int skip = e_Skip.GetValue(buffer.TimeRatio);
-         double hueOffset = (double)offset / 360.0;
+         double hueOffset = offset / 360.0;
 
          int frm_height = buffer.height;
          int frm_width = buffer.width;
@@ -201,7 +201,7 @@ namespace ZenriVel.PixelEditor.Effects
 
          // Whole pixel position used by radial and blocks styles
          int pos = frm_height * state / 50 / 10 % max;
-         double scroll = (double)state / 50.0 / 10.0;
+         double scroll = state / 50.0 / 10.0;
          double x1, y1;
          if (e_Direction == ButterflyDirection.reverse)
          {

@@ -108,7 +108,7 @@ namespace ZenriVel.PixelEditor.Effects
                   case ColorWashHorizontal.left_to_right:
                      // The left column gets full brightness, fading towards 1/width at the right.
                      // Black is never reached because the divisor is width, not width - 1.
-                     v.value *= 1.0 - (double)x / (double)frm_width;
+                     v.value *= 1.0 - (double)x / frm_width;
                      break;
 
                   case ColorWashHorizontal.center_on:
@@ -121,7 +121,7 @@ namespace ZenriVel.PixelEditor.Effects
                      break;
 
                   case ColorWashHorizontal.right_to_left:
-                     v.value *= (double)x / (double)frm_width;
+                     v.value *= (double)x / frm_width;
                      break;
                  
                }
@@ -131,7 +131,7 @@ namespace ZenriVel.PixelEditor.Effects
                   case ColorWashVertical.top_to_bottom:
                      // Because y = 0 is the bottom row, this branch dims the bottom and brightens
                      // towards the top.
-                     v.value *= (double)y / (double)frm_height;
+                     v.value *= (double)y / frm_height;
                      break;
 
                   case ColorWashVertical.center_on:
@@ -143,7 +143,7 @@ namespace ZenriVel.PixelEditor.Effects
                      break;
 
                   case ColorWashVertical.bottom_to_top:
-                     v.value *= 1.0 - (double)y / (double)frm_height;
+                     v.value *= 1.0 - (double)y / frm_height;
                      break;
                }
 

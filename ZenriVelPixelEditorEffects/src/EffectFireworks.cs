@@ -333,7 +333,7 @@ namespace ZenriVel.PixelEditor.Effects
 
 				// the y axis is affected by gravity.
 				if (this.applyGravity)
-					this.y -= ((double)this.cycles * (double)this.cycles) / 10000000.0;
+					this.y -= ((double)this.cycles * this.cycles) / 10000000.0;
 
 				this.cycles += 20;
 				this.hsv.value -= fadeRate;   // fade out fairly slowly.

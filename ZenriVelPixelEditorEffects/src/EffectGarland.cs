@@ -109,11 +109,10 @@ namespace ZenriVel.PixelEditor.Effects
                     limit = Math.Max(1, BufferHt * effectiveSpacing * 4);
                     if (e_Repeat_Mode == RepeatMode.once_fit_to_duration)
                     {
-                        int Length = BufferHt;
                         // Fit-to-duration ignores state and maps TimeRatio 0..1 onto GarlandsState
                         // from limit/4 - 1 down to BufferHt - 1, the top row, so the fill completes
                         // exactly at the effect end.
-                        GarlandsState = (int)(Math.Max(0, limit - BufferHt * 4) * (1 - buffer.TimeRatio) / 4) + Length - 1;
+                        GarlandsState = (int)(Math.Max(0, limit - BufferHt * 4) * (1 - buffer.TimeRatio) / 4) + BufferHt - 1;
                         System.Diagnostics.Trace.WriteLine("Garland.Render GarlandsState=" + GarlandsState + " limit=" + limit);
                     }
                     else if (e_Repeat_Mode == RepeatMode.repeat_at_speed || state < limit)
@@ -167,8 +166,7 @@ namespace ZenriVel.PixelEditor.Effects
                     limit = Math.Max(1, BufferWi * effectiveSpacing * 4);
                     if (e_Repeat_Mode == RepeatMode.once_fit_to_duration)
                     {
-                        int Length = BufferWi;
-                        GarlandsState = (int)(Math.Max(0, limit - BufferWi * 4) * (1 - buffer.TimeRatio) / 4) + Length - 1;
+                        GarlandsState = (int)(Math.Max(0, limit - BufferWi * 4) * (1 - buffer.TimeRatio) / 4) + BufferWi - 1;
                         System.Diagnostics.Trace.WriteLine("Garland.Render GarlandsState=" + GarlandsState + " limit=" + limit);
                     }
                     else if (e_Repeat_Mode == RepeatMode.repeat_at_speed || state < limit)

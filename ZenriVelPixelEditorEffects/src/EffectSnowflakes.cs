@@ -120,7 +120,7 @@ namespace ZenriVel.PixelEditor.Effects
             FlakeList.Clear();
             // The flake count scales with the buffer area with a minimum of 2. For example, a
             // count of 5 on a 30x20 buffer gives 5*600/600 = 5 flakes.
-            int num = Math.Max((int)snowflakeCount * width * height / 600, 2);
+            int num = Math.Max(snowflakeCount * width * height / 600, 2);
             for (int i = 0; i < num; i++)
             {
                 int type;

@@ -358,7 +358,6 @@ namespace ZenriVel.PixelEditor.Effects
             // by the same whole amounts.
             long xStart = (long)this.state * (this.e_Direction == SpiralDirection.left_to_right ? 1 : -1) / 10;
             int XCoord;
-            int YCoord;
             Color clr;
             int angle = this.e_Rotation.GetValue(this.buffer.TimeRatio);
             int thickChangeRatio = this.e_Thickness_Change.GetValue(this.buffer.TimeRatio);
@@ -372,7 +371,7 @@ namespace ZenriVel.PixelEditor.Effects
 
             if (thickChangeRatio > 0)
             {
-                double midLine = (double)(baseSpiralWidth - spiralWidth);
+                double midLine = baseSpiralWidth - spiralWidth;
                 // The ratio swings between 0 and 1; a higher setting shortens the sine period
                 // (divisor 17-ratio ranges from 17 down to 2).
                 double changeRatio = ((Math.Sin((double)this.buffer.EffectTick / (17 - thickChangeRatio)) / 2) + 0.5);
@@ -392,10 +391,8 @@ namespace ZenriVel.PixelEditor.Effects
                 for (int thick = 0; thick < spiralWidth; thick++)
                 {
                     long firstXCoord = startPoint + (direction * thick);
-                    for (int height2 = 0; height2 < height; height2++)
+                    for (int YCoord = 0; YCoord < height; YCoord++)
                     {
-                        YCoord = height2;
-
                         // add the slope times the height instead of looping over each pixel, greatly improves performance on long pixellines
                         XCoord = (int)((firstXCoord + (long)(YCoord * slope)) % width);
 

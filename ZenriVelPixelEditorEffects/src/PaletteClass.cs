@@ -247,10 +247,9 @@ namespace ZenriVel.PixelEditor.Effects
         /// <param name="writer">The writer.</param>
         public override void WriteXmlCollections(XmlWriter writer)
         {
-            string colors = this.Colors2String();
             // The XML form omits the StartEndColors flag, so reading it back sets that flag to
             // false.
-            writer.WriteAttributeString("colors", colors);
+            writer.WriteAttributeString("colors", this.Colors2String());
         }
 
         /// <summary>

@@ -45,7 +45,7 @@ namespace ZenriVel.PixelEditor.Effects
       {
          // Alpha is forced to opaque. IsBlack masks alpha out, so only the RGB bits count as
          // colour.
-         SetArgb(x, y, unchecked((int)0xFF000000 | ((int)newR << 16) | ((int)newG << 8) | (int)newB));
+         SetArgb(x, y, unchecked((int)0xFF000000 | (newR << 16) | (newG << 8) | newB));
       }
 
       /// <summary>

@@ -168,12 +168,9 @@ namespace ZenriVel.PixelEditor.Effects
         /// <param name="color">color to clear to</param>
         public void Clear(System.Drawing.Color color)
         {
-            int newWidth = this.width;
-            int newHeight = this.height;
-
-            for (int x = 0; x < newWidth; x++)
+            for (int x = 0; x < this.width; x++)
             {
-                for (int y = 0; y < newHeight; y++)
+                for (int y = 0; y < this.height; y++)
                 {
                     this.SetColor(x, y, color);
                 }
