@@ -17,7 +17,7 @@ namespace ZenriVel.PixelEditor.Effects
       /// repeats with 3 colours gives 6 bars.
       /// </summary>
       IntRange m_Palette_Repeat = new IntRange(1, 5, "1", "5");
-      IntRange m_Speed = new IntRange(0, 50, "Slow", "Fast");
+      IntRange m_Speed = new IntRange(0, speedMax, "Slow", "Fast");
       /// <summary>
       /// Accumulated scroll position for the smooth directions. It persists across frames and is
       /// cleared only when ResetState starts a new effect.

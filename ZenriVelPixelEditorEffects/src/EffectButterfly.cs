@@ -18,7 +18,7 @@ namespace ZenriVel.PixelEditor.Effects
       /// Hue shift in degrees. Render converts it to a 0 to 1 fraction.
       /// </summary>
       private IntRange m_Hue_Shift = new IntRange(0, 360, "0°", "360°");
-      private IntRange m_Speed = new IntRange(0, 50, "Slow", "Fast");
+      private IntRange m_Speed = new IntRange(0, speedMax, "Slow", "Fast");
 
       /// <summary>
       /// Accumulated speed that drives the scroll. It persists across frames until ResetState

@@ -20,7 +20,7 @@ namespace ZenriVel.PixelEditor.Effects
 			get { return this.m_Swag_Width; }
 		}
 		public RepeatMode e_Repeat_Mode { get; set; }
-		private IntRange m_Speed = new IntRange(0, 50, "Slow", "Fast");
+		private IntRange m_Speed = new IntRange(0, speedMax, "Slow", "Fast");
 		public IntRange e_Speed
 		{
 			get { return this.m_Speed; }

@@ -13,7 +13,7 @@ namespace ZenriVel.PixelEditor.Effects
         private IntRange m_Spacing = new IntRange(0, 100, "Tight", "Apart");
         public IntRange e_Spacing { get { return m_Spacing; } }
         public RepeatMode e_Repeat_Mode { get; set; }
-        private IntRange m_Speed = new IntRange(0, 50, "Slow", "Fast");
+        private IntRange m_Speed = new IntRange(0, speedMax, "Slow", "Fast");
         public IntRange e_Speed { get { return m_Speed; } }
 
         /// <summary>

@@ -16,7 +16,7 @@ namespace ZenriVel.PixelEditor.Effects
         public bool e_Scale_Image { get; set; }
         public RectangleMovement e_Movement { get; set; }
 
-        IntRange m_Speed = new IntRange(0, 50, "Slow", "Fast");
+        IntRange m_Speed = new IntRange(0, speedMax, "Slow", "Fast");
         public IntRange e_Speed { get { return m_Speed; } }
 
         IntRange m_Position_Offset = new IntRange(-50, 50, "", "");

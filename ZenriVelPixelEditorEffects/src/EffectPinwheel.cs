@@ -15,7 +15,7 @@ namespace ZenriVel.PixelEditor.Effects
         IntRange m_Arm_Width = new IntRange(1, 10, "Thin", "Fat");
         IntRange m_Arm_Length = new IntRange(1, 200, "Short", "Long");
         IntRange m_Arm_Bend = new IntRange(-10, 10, "CW", "CCW");
-        IntRange m_Speed = new IntRange(0, 50, "Slow", "Fast");
+        IntRange m_Speed = new IntRange(0, speedMax, "Slow", "Fast");
         IntRange m_Left_Right = new IntRange(-50, 50, "Left", "Right");
         IntRange m_Top_Bottom = new IntRange(-50, 50, "Top", "Bottom");
 

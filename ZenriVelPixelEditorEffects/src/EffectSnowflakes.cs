@@ -17,7 +17,7 @@ namespace ZenriVel.PixelEditor.Effects
         /// </summary>
         IntRange m_SnowflakeType = new IntRange(0, 5, "Small", "Big | Random");
         IntRange m_Direction = new IntRange(-8, 8, "Left", "Right");
-        IntRange m_Speed = new IntRange(0, 50, "Slow", "Fast");
+        IntRange m_Speed = new IntRange(0, speedMax, "Slow", "Fast");
 
         #region parms
         public IntRange e_SnowflakeCount { get { return m_SnowflakeCount; } }

@@ -40,7 +40,7 @@ namespace ZenriVel.PixelEditor.Effects
         /// <summary>
         /// InitRange(0, 50, "Slow", "Fast")
         /// </summary>
-        private IntRange m_Speed = new IntRange(0, 50, "Slow", "Fast");
+        private IntRange m_Speed = new IntRange(0, speedMax, "Slow", "Fast");
 
         /// <summary>
         /// The state

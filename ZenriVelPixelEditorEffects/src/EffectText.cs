@@ -33,7 +33,7 @@ namespace ZenriVel.PixelEditor.Effects
         /// <summary>
         /// InitRange(0, 50, "Slow", "Fast")
         /// </summary>
-        private IntRange m_Speed = new IntRange(0, 50, "Slow", "Fast");
+        private IntRange m_Speed = new IntRange(0, speedMax, "Slow", "Fast");
 
         /// <summary>
         /// InitRange(-50, 50, "", "")
