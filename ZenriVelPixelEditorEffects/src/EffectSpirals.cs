@@ -38,7 +38,7 @@ namespace ZenriVel.PixelEditor.Effects
         private IntRange m_Thickness_Change = new IntRange(0, 15, "None", "Max");
 
         /// <summary>
-        /// InitRange(0, 50, "Slow", "Fast")
+        /// InitRange(0, speedMax, "Slow", "Fast")
         /// </summary>
         private IntRange m_Speed = new IntRange(0, speedMax, "Slow", "Fast");
 

@@ -31,7 +31,7 @@ namespace ZenriVel.PixelEditor.Effects
         private IntRange m_Font_Size = new IntRange(0, 100, "Small", "Large");
 
         /// <summary>
-        /// InitRange(0, 50, "Slow", "Fast")
+        /// InitRange(0, speedMax, "Slow", "Fast")
         /// </summary>
         private IntRange m_Speed = new IntRange(0, speedMax, "Slow", "Fast");
 

@@ -117,11 +117,9 @@ namespace ZenriVel.PixelEditor.Effects
                 int moveDelta = e.X - m_MouseDownX;
                 // Positions are clamped to 0..BarWidth, the pixels that StartPixel and EndPixel give
                 // for Minimum and Maximum; e.g. width 107, thumb 7, bar 101 gives at most 1.0.
-                int maxBarPixel = BarWidth;
-
                 if (m_DraggingStart)
                 {
-                    m_StartPercent = Math.Max(0, Math.Min(maxBarPixel, m_MouseDownStartPixel + moveDelta)) /
+                    m_StartPercent = Math.Max(0, Math.Min(BarWidth, m_MouseDownStartPixel + moveDelta)) /
                                      (double) BarWidth;
                 }
 
@@ -133,7 +131,7 @@ namespace ZenriVel.PixelEditor.Effects
                 }
                 else if (m_DraggingEnd)
                 {
-                    m_EndPercent = Math.Max(0, Math.Min(maxBarPixel, m_MouseDownEndPixel + moveDelta)) /
+                    m_EndPercent = Math.Max(0, Math.Min(BarWidth, m_MouseDownEndPixel + moveDelta)) /
                                    (double) BarWidth;
                 }
 

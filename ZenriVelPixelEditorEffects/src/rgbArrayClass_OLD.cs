@@ -168,9 +168,12 @@ namespace ZenriVel.PixelEditor.Effects
         /// <param name="color">color to clear to</param>
         public void Clear(System.Drawing.Color color)
         {
-            for (int x = 0; x < this.width; x++)
+            int bufferWidth = this.width;
+            int bufferHeight = this.height;
+
+            for (int x = 0; x < bufferWidth; x++)
             {
-                for (int y = 0; y < this.height; y++)
+                for (int y = 0; y < bufferHeight; y++)
                 {
                     this.SetColor(x, y, color);
                 }
